@@ -69,7 +69,7 @@ namespace Plugin.App.Extensions
         /// Names with modifiers, or longer than 40 characters, go into a cut element and all others
         /// into wrap; both are uppercased.
         /// </summary>
-        public static void AddProduct(this Document document, string productName, bool withModificator)
+        public static Document AddProduct(this Document document, string productName, bool withModificator)
         {
             if (withModificator || productName.Length > 40)
             {
@@ -79,6 +79,8 @@ namespace Plugin.App.Extensions
             {
                 document.Markup.Add(new XElement("wrap", productName.ToUpper()));
             }
+
+            return document;
         }
 
         public static void AddModificator(this Document document, ICollection<string> modificators)

@@ -10,7 +10,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace Plugin.App.Models
 {

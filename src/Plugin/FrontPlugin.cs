@@ -28,6 +28,7 @@ namespace Plugin
             RegistrationExtensions.RegisterType<StickPrinterService>(builder).As<IStickPrinterService>();
             RegistrationExtensions.RegisterType<PushWooshService>(builder).As<IPushWooshService>();
             RegistrationExtensions.RegisterType<ProductGroupService>(builder).As<IProductGroupService>().SingleInstance();
+            RegistrationExtensions.RegisterType<DiagnosticService>(builder).As<IDiagnosticService>();
             
             ModuleRegistrationExtensions.RegisterModule(builder, new AutofacHttpClientModule
             {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using LazyCache;
+using ILogger = Serilog.ILogger;
 
 namespace Plugin.App.Services
 {

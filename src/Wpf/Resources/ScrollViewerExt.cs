@@ -135,6 +135,12 @@ namespace Plugin.App.Wpf.Resources
         }
 
 
+        public double DummyOffset
+        {
+            get => (double) GetValue(DummyOffsetProperty);
+            set => SetValue(DummyOffsetProperty, value);
+        }
+
         public double ScrollStep
         {
             get => (double) GetValue(ScrollStepProperty);

@@ -16,7 +16,7 @@ using Plugin.Sdk.Wpf.Controls;
 using Plugin.Sdk.Wpf.Interfaces;
 using Plugin.Sdk.Wpf.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Print;
@@ -26,7 +26,7 @@ using Document = Resto.Front.Api.Data.Print.Document;
 
 namespace Plugin.App.Wpf.ViewModels;
 
-public class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IDisposable
+public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IDisposable
 {
     private readonly IOperationService _operationService;
     private readonly ILogger _logger;
@@ -56,13 +56,13 @@ public class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewMo
     /// Выбранный сканер
     /// </summary>
     [Reactive]
-    public string SelectedScanner { get; set; }
+    public partial string SelectedScanner { get; set; }
     
     /// <summary>
     /// Сканеры
     /// </summary>
     [Reactive]
-    public IReadOnlyList<string> Scanners { get; set; }
+    public partial IReadOnlyList<string> Scanners { get; set; }
 
     #region StatusNotify
 
@@ -70,37 +70,37 @@ public class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewMo
     /// Сообщение статуса сканера
     /// </summary>
     [Reactive]
-    public string ScannerStatusMessage { get; set; }
+    public partial string ScannerStatusMessage { get; set; }
     
     /// <summary>
     /// Состояние статуса сканера
     /// </summary>
     [Reactive]
-    public StatusPanelState ScannerStatusState { get; set; }
+    public partial StatusPanelState ScannerStatusState { get; set; }
 
     /// <summary>
     /// Сообщение статуса принтера
     /// </summary>
     [Reactive]
-    public string PrinterStatusMessage { get; set; }
+    public partial string PrinterStatusMessage { get; set; }
     
     /// <summary>
     /// Состояние статуса принтера
     /// </summary>
     [Reactive]
-    public StatusPanelState PrinterStatusState { get; set; }
+    public partial StatusPanelState PrinterStatusState { get; set; }
     
     /// <summary>
     /// Сообщение статуса отправки
     /// </summary>
     [Reactive]
-    public string SendStatusMessage { get; set; }
+    public partial string SendStatusMessage { get; set; }
     
     /// <summary>
     /// Состояние статуса отправки
     /// </summary>
     [Reactive]
-    public StatusPanelState SendStatusState { get; set; }
+    public partial StatusPanelState SendStatusState { get; set; }
 
     #endregion
 
@@ -140,19 +140,19 @@ public class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewMo
     /// Строка запроса в дереве групп
     /// </summary>
     [Reactive]
-    public string GroupSearchStr { get; set; }
+    public partial string GroupSearchStr { get; set; }
     
     /// <summary>
     /// Источник с группами товаров
     /// </summary>
     [Reactive]
-    public SourceList<ProductGroupCheckboxModel> ProductGroupList { get; set; }
+    public partial SourceList<ProductGroupCheckboxModel> ProductGroupList { get; set; }
 
     /// <summary>
     /// Привязываемые объекты для категорий товара
     /// </summary>
     [Reactive]
-    public IObservableCollection<ProductGroupCheckboxModel> ProductGroupListBindable { get; set; }
+    public partial IObservableCollection<ProductGroupCheckboxModel> ProductGroupListBindable { get; set; }
 
     #endregion
 
@@ -160,13 +160,13 @@ public class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutableViewMo
     /// Состояние активности окна
     /// </summary>
     [Reactive]
-    public bool WindowActive { get; set; }
+    public partial bool WindowActive { get; set; }
     
     /// <summary>
     /// Тестовый телефон
     /// </summary>
     [Reactive]
-    public string TestPhoneNumber { get; set; }
+    public partial string TestPhoneNumber { get; set; }
 
     /// <summary>
     /// Команда загрузки конфига
