@@ -8,11 +8,14 @@ using System.Net.Sockets;
 using System.Threading;
 using Clients.General.HttpClient.DI;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Plugin.App.Models;
 using Plugin.App.Services;
 using Plugin.Sdk.Models;
 using PushWoosh;
 using Resto.Front.Api.InMemory;
+using Autofac;
 using Serilog.Core;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +41,8 @@ namespace Plugin.App.Tests
         public PluginRun(Action<PluginConfiguration> configure = null, bool start = true)
         {
             Directory.CreateDirectory(Folder);
+            // A fresh host process: CachingService instances share one default cache.
+            CachingService.DefaultCacheProvider = new Lazy<ICacheProvider>(() => new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
             var section = new RestaurantSection(Guid.NewGuid());
             Host = new InMemoryHost(Folder, new TerminalsGroup(Guid.NewGuid(), [section]));
             Drinks = new ProductGroup("Напитки");
@@ -73,6 +78,20 @@ namespace Plugin.App.Tests
             {
                 Plugin = new EntryPoint();
             }
+        }
+
+        /// <summary>A service as the plug-in's container joins it.</summary>
+        public T Resolve<T>() => ((Autofac.IContainer)typeof(Sdk.EntryPointWpfV8<FrontPlugin, GeneralConstantsService>)
+            .GetField("_container", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .GetValue(Plugin)).Resolve<T>();
+
+        /// <summary>A waiter sends the order's items to the kitchen.</summary>
+        public KitchenOrder SendToKitchen(Resto.Front.Api.Data.Orders.IOrder order, params CookingItem[] items)
+        {
+            Host.Orders.Add(order);
+            var kitchenOrder = new KitchenOrder(order.Id, items);
+            Host.ChangeKitchenOrder(kitchenOrder);
+            return kitchenOrder;
         }
 
         public ConfigurationService NewConfigurationService() => new(new GeneralTerminalInfo(Host.Terminal.Id, Folder), new CachingService(), Logger.None);

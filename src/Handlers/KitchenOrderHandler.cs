@@ -254,11 +254,12 @@ namespace Plugin.App.Handlers
         }
 
         /// <summary>
-        /// Releases the configuration and kitchen-order subscriptions.
+        /// Releases the configuration and kitchen-order subscriptions and closes the scanner port.
         /// </summary>
         public void Dispose()
         {
             _disposables?.Dispose();
+            _scanSubscription?.Dispose();
         }
     }
 }
