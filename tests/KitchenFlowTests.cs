@@ -12,7 +12,7 @@ namespace Plugin.App.Tests
 {
     public class KitchenFlowTests
     {
-        private static readonly DeliveryOrder Delivery = new(Guid.NewGuid(), 12, new Client("Анна", [new Phone("+79990001122")]));
+        internal static readonly DeliveryOrder Delivery = new(Guid.NewGuid(), 12, new Client("Анна", [new Phone("+79990001122")]));
 
         private static string Qr(Document document) => document.Markup.Element("qrcode").Value;
 

@@ -81,9 +81,9 @@ namespace Plugin.App.Tests
         }
 
         /// <summary>A service as the plug-in's container joins it.</summary>
-        public T Resolve<T>() => ((Autofac.IContainer)typeof(Sdk.EntryPointWpfV8<FrontPlugin, GeneralConstantsService>)
+        public T Resolve<T>(params Autofac.Core.Parameter[] parameters) => ((IContainer)typeof(Sdk.EntryPointWpfV8<FrontPlugin, GeneralConstantsService>)
             .GetField("_container", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .GetValue(Plugin)).Resolve<T>();
+            .GetValue(Plugin)).Resolve<T>(parameters);
 
         /// <summary>A waiter sends the order's items to the kitchen.</summary>
         public KitchenOrder SendToKitchen(Resto.Front.Api.Data.Orders.IOrder order, params CookingItem[] items)

@@ -46,6 +46,7 @@ namespace Plugin.App.Handlers
 
             // The label is shown to staff as written; ViewConfigurationNew runs on every press.
             _operationService.AddButtonToPluginsMenu("ServeSticker: Настройка", ViewConfigurationNew).DisposeWith(_disposables);
+            _operationService.AddButtonToPluginsMenu("ServeSticker: Диагностика", ViewDiagnostic).DisposeWith(_disposables);
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ using Resto.Front.Api.Attributes;
 using Plugin.Sdk;
 using Serilog;
 using System.Reflection;
+using Plugin.Sdk.Wpf.Services;
+using Splat;
 namespace Plugin
 {
     public class FrontPlugin : IFrontPlugin
@@ -29,6 +31,7 @@ namespace Plugin
             RegistrationExtensions.RegisterType<PushWooshService>(builder).As<IPushWooshService>();
             RegistrationExtensions.RegisterType<ProductGroupService>(builder).As<IProductGroupService>().SingleInstance();
             RegistrationExtensions.RegisterType<DiagnosticService>(builder).As<IDiagnosticService>();
+            Locator.CurrentMutable.RegisterLazySingleton(() => new SimpleResourceService(), typeof(ResourceService));
             
             ModuleRegistrationExtensions.RegisterModule(builder, new AutofacHttpClientModule
             {

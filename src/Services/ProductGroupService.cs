@@ -36,6 +36,8 @@ namespace Plugin.App.Services
       this.operationService = operationService;
       this.cache = cache;
       this.logger = logger;
+      // The saved selection applies from the next kitchen order on
+      configurationService.Changed.Subscribe(_ => cache.Remove("Terminal Product Groups"));
     }
 
     public List<ProductGroupCheckboxModel> GetProductGroups(PluginConfiguration config = null)

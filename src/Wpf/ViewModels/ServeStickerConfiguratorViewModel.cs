@@ -333,12 +333,13 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
     {
         try
         {
+            if (string.IsNullOrWhiteSpace(phoneNumber))
+            {
+                throw new NullReferenceException($"Не указан номер телефона для теста");
+            }
+
             var task = System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
             {
-                if (string.IsNullOrWhiteSpace(phoneNumber))
-                {
-                    throw new NullReferenceException($"Не указан номер телефона для теста");
-                }
                 await _pushWooshService.SendPush(phoneNumber, "Plugin servesticker", "It is testing message");
             });
 
