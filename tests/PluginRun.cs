@@ -38,7 +38,7 @@ namespace Plugin.App.Tests
         public readonly EntryPoint Plugin;
         private readonly Dictionary<string, Process> _scanners = [];
 
-        public PluginRun(Action<PluginConfiguration> configure = null, bool start = true)
+        public PluginRun(Action<PluginConfiguration> configure = null)
         {
             Directory.CreateDirectory(Folder);
             // A fresh host process: CachingService instances share one default cache.
@@ -74,10 +74,7 @@ namespace Plugin.App.Tests
             };
             configure?.Invoke(Config);
             NewConfigurationService().Save(Config);
-            if (start)
-            {
-                Plugin = new EntryPoint();
-            }
+            Plugin = new EntryPoint();
         }
 
         /// <summary>A service as the plug-in's container joins it.</summary>
