@@ -58,7 +58,6 @@ namespace Resto.Front.Api
 
     public interface IUser
     {
-        string Name { get; }
         bool IsAdministrator { get; }
     }
 
@@ -115,18 +114,12 @@ namespace Resto.Front.Api.Data.Organization
         Guid Id { get; }
     }
 
-    public interface ITerminalsGroup
-    {
-        Guid Id { get; }
-    }
+    public interface ITerminalsGroup;
 }
 
 namespace Resto.Front.Api.Data.Organization.Sections
 {
-    public interface IRestaurantSection
-    {
-        Guid Id { get; }
-    }
+    public interface IRestaurantSection;
 }
 
 namespace Resto.Front.Api.Data.Orders
