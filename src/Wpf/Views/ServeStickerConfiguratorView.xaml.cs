@@ -59,6 +59,21 @@ namespace Plugin.App.Wpf.Views
                         x => x.CheckScannerButton)
                     .DisposeWith(disposable);
                 
+                this.OneWayBind(ViewModel,
+                        vm => vm.ScannerStatusMessage,
+                        v => v.ScannerStatus.Text)
+                    .DisposeWith(disposable);
+                
+                this.OneWayBind(ViewModel,
+                        vm => vm.PrinterStatusMessage,
+                        v => v.PrinterStatus.Text)
+                    .DisposeWith(disposable);
+                
+                this.OneWayBind(ViewModel,
+                        vm => vm.SendStatusMessage,
+                        v => v.SendStatus.Text)
+                    .DisposeWith(disposable);
+                
                 this.BindCommand(ViewModel, 
                         x => x.CheckPrinterCommand,
                         x => x.CheckPrinterButton)
