@@ -55,15 +55,11 @@ namespace PushWoosh
             using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
             var request = (JObject.Parse(reader.ReadToEnd())["request"] as JObject) ?? new JObject();
 
-            object answer;
-            if ((string)request["application"] != _applicationCode || (string)request["auth"] != _authToken)
-            {
-                answer = new { status_code = 210, status_message = "Access denied or application not found", response = (object)null };
-            }
-            else
+            object answer = new { status_code = 210, status_message = "Access denied or application not found" };
+            if ((string)request["application"] == _applicationCode && (string)request["auth"] == _authToken)
             {
                 Received.Enqueue((method, request));
-                answer = new { status_code = 200, status_message = "OK", response = method == "createMessage" ? new { Messages = new[] { Guid.NewGuid() } } : new object() };
+                answer = new { status_code = 200, status_message = "OK" };
             }
 
             var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
