@@ -24,10 +24,14 @@ namespace Plugin.App.Tests
             var plain = new ProductItem(run.Latte, []);
             var compound = new CompoundItem(new Component(run.Latte), [new ModifierItem(run.Syrup)]);
             var kitchenOrder = run.SendToKitchen(Delivery with { Id = Guid.NewGuid() }, withModifier, plain, compound, new ProductItem(run.Cake, []));
+            // Within the same second, a kitchen order whose base order is not on this terminal.
+            var elsewhere = new ProductItem(run.Latte, []);
+            run.Host.ChangeKitchenOrder(new KitchenOrder(Guid.NewGuid(), [elsewhere]));
 
-            PluginRun.WaitUntil(() => run.Host.StickerPrinter.Printed.Count == 3);
+            PluginRun.WaitUntil(() => run.Host.StickerPrinter.Printed.Count == 4);
             var stickers = run.Host.StickerPrinter.Printed.ToDictionary(d => Guid.Parse(Qr(d).Split('=').Last()));
-            Assert.Equal(new[] { withModifier.Id, plain.Id, compound.Id }.OrderBy(id => id), stickers.Keys.OrderBy(id => id));
+            Assert.Equal(new[] { withModifier.Id, plain.Id, compound.Id, elsewhere.Id }.OrderBy(id => id), stickers.Keys.OrderBy(id => id));
+            Assert.Equal("", stickers[elsewhere.Id].Markup.Element("f2").Value);
             Assert.Equal($"https://web.norvimex.example/main/ru/#Xm?orderId={kitchenOrder.Id}&positionId={plain.Id}", Qr(stickers[plain.Id]));
             Assert.Equal("12..........АННА", stickers[plain.Id].Markup.Element("f2").Value);
             Assert.Equal(["np", "f2", "wrap", "np", "np", "qrcode"], stickers[plain.Id].Markup.Elements().Select(e => e.Name.LocalName));
@@ -37,7 +41,25 @@ namespace Plugin.App.Tests
             run.Host.ChangeKitchenOrder(kitchenOrder);
             PluginRun.WaitUntil(() => run.Host.LogLines.Count(line => line.Contains("is skip")) == 3);
             Assert.Equal(3, run.Host.LogLines.Count(line => line.Contains("is skip")));
-            Assert.Equal(3, run.Host.StickerPrinter.Printed.Count);
+            Assert.Equal(4, run.Host.StickerPrinter.Printed.Count);
+        }
+
+        [Fact]
+        public void AFailedLoadOfTheGroupsIsTriedAgainOnTheNextOrder()
+        {
+            using var run = new PluginRun();
+            var terminalsGroup = run.Host.TerminalsGroup;
+            run.Host.TerminalsGroup = null;
+            var configurationService = run.Resolve<Plugin.Sdk.Services.ConfigurationService<Models.PluginConfiguration>>();
+            configurationService.Save(configurationService.Get());
+            run.SendToKitchen(Delivery with { Id = Guid.NewGuid() }, new ProductItem(run.Latte, []));
+            PluginRun.WaitUntil(() => run.Logged("Ошибка при выполнении метода GetProductGroups"));
+
+            run.Host.TerminalsGroup = terminalsGroup;
+            var latte = new ProductItem(run.Latte, []);
+            run.SendToKitchen(Delivery with { Id = Guid.NewGuid() }, latte);
+            PluginRun.WaitUntil(() => run.Host.StickerPrinter.Printed.Count == 1);
+            Assert.EndsWith(latte.Id.ToString(), Qr(run.Host.StickerPrinter.Printed.Single()));
         }
 
         [Fact]
@@ -46,8 +68,9 @@ namespace Plugin.App.Tests
             using var run = new PluginRun();
             var latte = new ProductItem(run.Latte, []);
             var other = new ProductItem(run.Latte, []);
-            var kitchenOrder = run.SendToKitchen(Delivery with { Id = Guid.NewGuid() }, latte, other);
-            PluginRun.WaitUntil(() => run.Host.StickerPrinter.Printed.Count == 2);
+            var next = new ProductItem(run.Latte, []);
+            var kitchenOrder = run.SendToKitchen(Delivery with { Id = Guid.NewGuid() }, latte, other, next);
+            PluginRun.WaitUntil(() => run.Host.StickerPrinter.Printed.Count == 3);
             var sticker = run.Host.StickerPrinter.Printed.Select(Qr).Single(qr => qr.EndsWith(latte.Id.ToString()));
 
             run.Scan(run.Config.SerialPortName, "no ids here");
@@ -55,9 +78,11 @@ namespace Plugin.App.Tests
             run.Scan(run.Config.SerialPortName, sticker.Replace(kitchenOrder.Id.ToString(), Guid.NewGuid().ToString()));
             Thread.Sleep(700);
             run.Scan(run.Config.SerialPortName, sticker);
+            run.Scan(run.Config.SerialPortName, run.Host.StickerPrinter.Printed.Select(Qr).Single(qr => qr.EndsWith(next.Id.ToString())));
 
-            PluginRun.WaitUntil(() => run.Push.Received.Any(r => r.Method == "createMessage"));
-            var notification = run.Push.Received.Single(r => r.Method == "createMessage").Request["notifications"].Single();
+            PluginRun.WaitUntil(() => run.Push.Received.Count(r => r.Method == "createMessage") == 2);
+            Assert.Equal(KitchenOrderItemProcessingStatus.ProcessingComplete, next.ProcessingStatus);
+            var notification = run.Push.Received.First(r => r.Method == "createMessage").Request["notifications"].Single();
             Assert.Equal("79990001122", notification["users"].Single());
             Assert.Equal("Заказ: 12", notification["title"]["ru"]);
             Assert.Equal("Ваш заказ «Латте» готов, можно забирать!", notification["content"]["ru"]);

@@ -92,10 +92,11 @@ namespace Plugin.App.Handlers
                                 })
                                 .DisposeWith(_disposables);
 
-            // Throttle of 1 second: of several kitchen order changes arriving within that time,
-            // only the last one reaches CreateKitchenOrder.
+            // Throttle of 1 second for each kitchen order: of several changes to one order arriving
+            // within that time, only the last one reaches CreateKitchenOrder; other orders pass on.
             notificationService.KitchenOrderChanged
-                               .Throttle(1.ToSeconds())
+                               .GroupBy(args => args.Entity.Id)
+                               .SelectMany(changes => changes.Throttle(1.ToSeconds()))
                                .Subscribe(CreateKitchenOrder)
                                .DisposeWith(_disposables);
 
@@ -116,10 +117,11 @@ namespace Plugin.App.Handlers
                 // a disposed subscription.
                 _scanSubscription = null;
 
-                // A read followed by another within 500 ms is dropped in favour of the later one,
-                // so a double scan of one sticker is handled once. Stream errors go to OnError.
+                // A read followed by the same read within 500 ms is dropped in favour of the later
+                // one, so a double scan of one sticker is handled once. Stream errors go to OnError.
                 _scanSubscription = _deviceService.Connect(_configuration.SerialPortName, 115200, Parity.None, 8, StopBits.One)
-                                                  .Throttle(500.ToMilliseconds())
+                                                  .GroupBy(scan => scan)
+                                                  .SelectMany(scans => scans.Throttle(500.ToMilliseconds()))
                                                   .Subscribe(ToCockingComplete, OnError);
             }
             catch (Exception e)

@@ -61,6 +61,8 @@ namespace Plugin.App.Services
         catch (Exception ex)
         {
           logger.Error(ex, $"Ошибка при выполнении метода {nameof(GetProductGroups)}: {{Error}}", ex.Message);
+          // The empty fallback is not kept, so the next call tries again
+          cache.Remove("Terminal Product Groups");
 
           return new List<ProductGroupCheckboxModel>();
         }

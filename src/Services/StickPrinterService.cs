@@ -121,7 +121,7 @@ namespace Plugin.App.Services
         clientName = orderExist.Client.Name ?? "norvimex";
       }
 
-      document.AddTitle(order.Number, clientName);
+      document.AddTitle(order?.Number, clientName);
 
       if (position is IKitchenOrderProductItem product)
       {

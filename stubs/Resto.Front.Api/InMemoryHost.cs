@@ -83,7 +83,7 @@ namespace Resto.Front.Api.InMemory
         }
 
         public Terminal Terminal { get; } = new(Guid.NewGuid());
-        public TerminalsGroup TerminalsGroup { get; }
+        public TerminalsGroup TerminalsGroup { get; set; }
         public List<ProductGroup> ProductGroups { get; } = [];
         public List<IOrder> Orders { get; } = [];
         public List<KitchenOrder> KitchenOrders { get; } = [];
