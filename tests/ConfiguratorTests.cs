@@ -91,6 +91,21 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
+        public void SendTestShowsWhetherThePushWasSent()
+        {
+            using var run = new PluginRun();
+            var viewModel = Open(run);
+            viewModel.TestPhoneNumber = "79990001122";
+            viewModel.SendTestMessageCommand.Execute().Wait();
+            Assert.Equal("УСПЕШНО", viewModel.SendStatusMessage);
+            Assert.Equal("79990001122", run.Push.Received.Single(r => r.Method == "createMessage").Request["notifications"].Single()["users"].Single());
+
+            run.Push.Dispose();
+            viewModel.SendTestMessageCommand.Execute().Wait();
+            Assert.Equal("ОШИБКА", viewModel.SendStatusMessage);
+        }
+
+        [Fact]
         public void InfoButtonsShowTheirNotifications()
         {
             using var run = new PluginRun();

@@ -12,6 +12,6 @@ namespace Plugin.App.Interfaces
 
     Task SendEvent(string clientPhone, string productName, CancellationToken token = default);
 
-    Task SendPush(string clientPhone, string title, string message, CancellationToken token = default);
+    Task<bool> SendPush(string clientPhone, string title, string message, CancellationToken token = default);
   }
 }

@@ -95,7 +95,7 @@ namespace Plugin.App.Services
       }
     }
 
-    public async Task SendPush(string clientPhone, string title, string message, CancellationToken token = default)
+    public async Task<bool> SendPush(string clientPhone, string title, string message, CancellationToken token = default)
     {
       try
       {
@@ -112,17 +112,20 @@ namespace Plugin.App.Services
           }
         };
 
-        await _client.ExecuteAsync<Response>(request: r =>
+        var response = await _client.ExecuteAsync<Response>(request: r =>
         {
           r.Method = HttpMethod.Post;
           r.Body = request;
           r.Path = "/createMessage";
           r.ContentType = ContentType.Json;
         }, token);
+
+        return response.IsSuccess && response.Body?.StatusCode == 200;
       }
       catch (Exception exception)
       {
         _logger.WithoutSentry().Error(exception, exception.Message);
+        return false;
       }
     }
   }

@@ -338,12 +338,8 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
                 throw new NullReferenceException($"Не указан номер телефона для теста");
             }
 
-            var task = System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
-            {
-                await _pushWooshService.SendPush(phoneNumber, "Plugin servesticker", "It is testing message");
-            });
-
-            return true;
+            // Waited for off the window's thread, so the status shows what the push service answered
+            return Task.Run(() => _pushWooshService.SendPush(phoneNumber, "Plugin servesticker", "It is testing message")).Result;
         }
         catch (Exception ex)
         {
