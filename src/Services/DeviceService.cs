@@ -81,6 +81,7 @@ public class DeviceService : IDeviceService, IDisposable
                 catch (Exception e)
                 {
                     _logger.Error(e, "[{service}] Read line: {error}", nameof(DeviceService), e.Message);
+                    observer.OnError(e);
                 }
             });
 
@@ -125,6 +126,6 @@ public class DeviceService : IDeviceService, IDisposable
     /// </summary>
     public void Dispose()
     {
-        
+        _serialPort?.Dispose();
     }
 }
