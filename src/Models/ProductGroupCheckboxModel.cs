@@ -10,22 +10,23 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
 namespace Plugin.App.Models
 {
-    public class ProductGroupCheckboxModel
+    public partial class ProductGroupCheckboxModel : ReactiveObject
     {
         [Reactive]
-        public string Name { get; set; }
+        public partial string Name { get; set; }
         [Reactive]
-        public Guid Id { get; set; }
+        public partial Guid Id { get; set; }
         [Reactive]
-        public Guid ParentId { get; set; }
+        public partial Guid ParentId { get; set; }
         [Reactive]
-        public bool Selected { get; set; }
+        public partial bool Selected { get; set; }
         [Reactive]
-        public ObservableCollection<ProductGroupCheckboxModel> Children { get; set; }
+        public partial ObservableCollection<ProductGroupCheckboxModel> Children { get; set; }
 
         /// <summary>
         /// Leaves Children null; the copy constructor treats a null Children as an empty list.
