@@ -100,6 +100,12 @@ namespace Plugin.App.Wpf.Resources
                 _downButton.Foreground = ActiveScrollButtonBrush;
             }
 
+            // Таймер и подписки на сам ScrollViewer создаются один раз, при первом шаблоне
+            if (_autoScrollTimer != null)
+            {
+                return;
+            }
+
             // Таймер для зажатия кнопок прокрутки
             _autoScrollTimer = new DispatcherTimer {Interval = TimeSpan.FromMilliseconds(9)};
             _autoScrollTimer.Tick += (_, __) =>
@@ -182,7 +188,7 @@ namespace Plugin.App.Wpf.Resources
             {
                 if (animClock.CurrentProgress.HasValue)
                 {
-                    var currentValue = from + (to - from) * animClock.CurrentProgress.Value;
+                    var currentValue = from + (to - from) * anim.EasingFunction.Ease(animClock.CurrentProgress.Value);
                     ScrollToVerticalOffset(currentValue);
                 }
             };
@@ -215,6 +221,12 @@ namespace Plugin.App.Wpf.Resources
             _downButton?.SetValue(IsEnabledProperty, canScrollDown);
             _downButton?.SetValue(ForegroundProperty,
                 canScrollDown ? ActiveScrollButtonBrush : InactiveScrollButtonBrush);
+
+            // Отключённая кнопка не получит отпускания мыши, поэтому прокрутка к краю останавливается здесь
+            if (_autoScrollDirection < 0 && !canScrollUp || _autoScrollDirection > 0 && !canScrollDown)
+            {
+                StopAutoScroll();
+            }
 
             _trackBackgroundBorder?.SetValue(BackgroundProperty,
                 canScrollUp || canScrollDown ? _transparentColor : TrackBackgroundBrush);
