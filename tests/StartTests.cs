@@ -17,6 +17,7 @@ namespace Plugin.App.Tests
 
             run.Plugin.Dispose();
             Assert.Empty(run.Host.PluginsMenu);
+            Assert.True(run.Logged($"Close [\"{run.Config.SerialPortName}\"] port"));
         }
     }
 }
