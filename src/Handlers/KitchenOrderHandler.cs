@@ -95,8 +95,8 @@ namespace Plugin.App.Handlers
             // Throttle of 1 second for each kitchen order: of several changes to one order arriving
             // within that time, only the last one reaches CreateKitchenOrder; other orders pass on.
             notificationService.KitchenOrderChanged
-                               .GroupBy(args => args.Entity.Id)
-                               .SelectMany(changes => changes.Throttle(1.ToSeconds()))
+                               .GroupByUntil(args => args.Entity.Id, changes => changes.Throttle(1.ToSeconds()))
+                               .SelectMany(changes => changes.TakeLast(1))
                                .Subscribe(CreateKitchenOrder)
                                .DisposeWith(_disposables);
 
@@ -120,8 +120,8 @@ namespace Plugin.App.Handlers
                 // A read followed by the same read within 500 ms is dropped in favour of the later
                 // one, so a double scan of one sticker is handled once. Stream errors go to OnError.
                 _scanSubscription = _deviceService.Connect(_configuration.SerialPortName, 115200, Parity.None, 8, StopBits.One)
-                                                  .GroupBy(scan => scan)
-                                                  .SelectMany(scans => scans.Throttle(500.ToMilliseconds()))
+                                                  .GroupByUntil(scan => scan, scans => scans.Throttle(500.ToMilliseconds()))
+                                                  .SelectMany(scans => scans.TakeLast(1))
                                                   .Subscribe(ToCockingComplete, OnError);
             }
             catch (Exception e)
