@@ -338,7 +338,7 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
                 throw new NullReferenceException($"Не указан номер телефона для теста");
             }
 
-            // Waited for off the window's thread, so the status shows what the push service answered
+            // Ответ сервиса ждём вне потока окна, чтобы статус показывал, ушло ли сообщение
             return Task.Run(() => _pushWooshService.SendPush(phoneNumber, "Plugin servesticker", "It is testing message")).Result;
         }
         catch (Exception ex)
