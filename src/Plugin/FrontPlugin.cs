@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reactive.Disposables;
 using Autofac;
 using LazyCache;
@@ -20,20 +21,20 @@ namespace Plugin
     public class FrontPlugin : IFrontPlugin
     {
         
-        public System.Collections.Generic.Dictionary<string, string> GetTags(IComponentContext context) => new System.Collections.Generic.Dictionary<string, string>();
+        public Dictionary<string, string> GetTags(IComponentContext context) => new Dictionary<string, string>();
         
         public void Configuration(ContainerBuilder builder)
         {
-            RegistrationExtensions.Register(builder, (Func<IComponentContext, CachingService>) (context => new CachingService())).As<IAppCache>().SingleInstance();
-            RegistrationExtensions.RegisterType<DeviceService>(builder).As<IDeviceService>().SingleInstance();
-            RegistrationExtensions.RegisterType<KitchenOrderService>(builder).As<IKitchenOrderService>();
-            RegistrationExtensions.RegisterType<StickPrinterService>(builder).As<IStickPrinterService>();
-            RegistrationExtensions.RegisterType<PushWooshService>(builder).As<IPushWooshService>();
-            RegistrationExtensions.RegisterType<ProductGroupService>(builder).As<IProductGroupService>().SingleInstance();
-            RegistrationExtensions.RegisterType<DiagnosticService>(builder).As<IDiagnosticService>();
+            builder.Register(context => new CachingService()).As<IAppCache>().SingleInstance();
+            builder.RegisterType<DeviceService>().As<IDeviceService>().SingleInstance();
+            builder.RegisterType<KitchenOrderService>().As<IKitchenOrderService>();
+            builder.RegisterType<StickPrinterService>().As<IStickPrinterService>();
+            builder.RegisterType<PushWooshService>().As<IPushWooshService>();
+            builder.RegisterType<ProductGroupService>().As<IProductGroupService>().SingleInstance();
+            builder.RegisterType<DiagnosticService>().As<IDiagnosticService>();
             Locator.CurrentMutable.RegisterLazySingleton(() => new SimpleResourceService(), typeof(ResourceService));
             
-            ModuleRegistrationExtensions.RegisterModule(builder, new AutofacHttpClientModule
+            builder.RegisterModule(new AutofacHttpClientModule
             {
                 HttpClientOptions = new HttpClientOptions
                 {
@@ -50,7 +51,7 @@ namespace Plugin
 
         public void Run(IContainer container, CompositeDisposable subscription)
         {
-            var _ = container.Resolve<IPushWooshService>().CheckConnection().Result;
+            _ = container.Resolve<IPushWooshService>().CheckConnection().Result;
             container.Resolve<IProductGroupService>().GetProductGroups(null);
         }
 
@@ -65,9 +66,7 @@ namespace Plugin
     {
         protected override LoggerConfiguration GetLoggerConfiguration()
         {
-            LoggerConfiguration result1;
-            result1 = new LoggerConfiguration();
-            return result1;
+            return new LoggerConfiguration();
         }
         public override ContainerBuilder PreBuild(ContainerBuilder builder, Assembly assembly)
         {
