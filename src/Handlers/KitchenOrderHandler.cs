@@ -34,7 +34,7 @@ namespace Plugin.App.Handlers
         private readonly IOperationService _operationService;
         private readonly ILogger _logger;
         private readonly IPushWooshService _pushWooshService;
-        private readonly IProductGroupService _nomenclatureService;
+        private readonly IProductGroupService _productGroupService;
         private readonly IDeviceService _deviceService;
         private readonly IStickPrinterService _stickPrinterService;
         private readonly IKitchenOrderService _kitchenOrderService;
@@ -60,7 +60,7 @@ namespace Plugin.App.Handlers
                                    INotificationService notificationService,
                                    ILogger logger,
                                    IPushWooshService pushWooshService,
-                                   IProductGroupService nomenclatureService,
+                                   IProductGroupService productGroupService,
                                    IDeviceService deviceService,
                                    IStickPrinterService stickPrinterService,
                                    IKitchenOrderService kitchenOrderService,
@@ -70,7 +70,7 @@ namespace Plugin.App.Handlers
             _operationService = operationService;
             _logger = logger;
             _pushWooshService = pushWooshService;
-            _nomenclatureService = nomenclatureService;
+            _productGroupService = productGroupService;
             _deviceService = deviceService;
             _stickPrinterService = stickPrinterService;
             _kitchenOrderService = kitchenOrderService;
@@ -122,7 +122,7 @@ namespace Plugin.App.Handlers
                 _scanSubscription = _deviceService.Connect(_configuration.SerialPortName, 115200, Parity.None, 8, StopBits.One)
                                                   .GroupByUntil(scan => scan, scans => scans.Throttle(500.ToMilliseconds()))
                                                   .SelectMany(scans => scans.TakeLast(1))
-                                                  .Subscribe(ToCockingComplete, OnError);
+                                                  .Subscribe(ToCookingComplete, OnError);
             }
             catch (Exception e)
             {
@@ -147,9 +147,9 @@ namespace Plugin.App.Handlers
         {
             // Item filtering by product group happens inside the service; this method prints
             // whatever it returns.
-            var itemProductGroups = _nomenclatureService.ProductsAvailable(entityChangedEventArgs.Entity.Items);
+            var availableItems = _productGroupService.ProductsAvailable(entityChangedEventArgs.Entity.Items);
 
-            foreach (var kitchenOrderItem in itemProductGroups)
+            foreach (var kitchenOrderItem in availableItems)
             {
                 try
                 {
@@ -166,7 +166,7 @@ namespace Plugin.App.Handlers
         /// Parses order and position ids from a scan, marks the item processed, then finds a phone
         /// and sends the push. Any missing piece ends handling silently, and exceptions are logged.
         /// </summary>
-        private void ToCockingComplete(string scan)
+        private void ToCookingComplete(string scan)
         {
             try
             {
