@@ -42,7 +42,7 @@ namespace Plugin.App.Services
 
     public List<ProductGroupCheckboxModel> GetProductGroups(PluginConfiguration config = null)
     {
-      var product = cache.GetOrAdd($"Terminal Product Groups", entry =>
+      var productGroups = cache.GetOrAdd("Terminal Product Groups", entry =>
       {
         var stopWatch = new Stopwatch();
         stopWatch.Start();
@@ -73,7 +73,7 @@ namespace Plugin.App.Services
         }
       });
 
-      return product
+      return productGroups
              .Select(x => new ProductGroupCheckboxModel(x))
              .ToList();
     }
@@ -92,8 +92,8 @@ namespace Plugin.App.Services
                        .Where(q => q.Selected)
                        .SelectMany(s => cache.GetOrAdd(s.Id.ToString(), entry =>
                         {
-                          var product = operationService.GetProductGroupById(s.Id);
-                          return operationService.GetChildProductsByProductGroup(product);
+                          var productGroup = operationService.GetProductGroupById(s.Id);
+                          return operationService.GetChildProductsByProductGroup(productGroup);
                         }))
                        .Select(s => s.Id)
                        .ToHashSet();

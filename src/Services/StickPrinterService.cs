@@ -114,11 +114,11 @@ namespace Plugin.App.Services
         }
       }
 
-      var orderExist = order as Resto.Front.Api.Data.Orders.IDeliveryOrder;
+      var deliveryOrder = order as Resto.Front.Api.Data.Orders.IDeliveryOrder;
 
-      if (orderExist != null)
+      if (deliveryOrder != null)
       {
-        clientName = orderExist.Client.Name ?? "norvimex";
+        clientName = deliveryOrder.Client.Name ?? "norvimex";
       }
 
       document.AddTitle(order?.Number, clientName);
