@@ -60,7 +60,7 @@ namespace Plugin.App.Handlers
                 var isAdmin = arg.viewManager.CheckAdminPermission();
                 if (!isAdmin)
                 {
-                    _dialogService.ShowNotification("Ошибка", $"Для конфигурации плагина необходимо использовать пин код пользователя с правами администратора.", "Назад");
+                    _dialogService.ShowNotification("Ошибка", "Для конфигурации плагина необходимо использовать пин код пользователя с правами администратора.", "Назад");
                     return;
                 }
 

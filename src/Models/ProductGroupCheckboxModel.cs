@@ -39,15 +39,15 @@ namespace Plugin.App.Models
         /// <summary>
         /// Группы с подгруппами
         /// </summary>
-        public ProductGroupCheckboxModel(IProductGroup firstGroup, List<Guid> selectedIds, IOperationService operationService)
+        public ProductGroupCheckboxModel(IProductGroup productGroup, List<Guid> selectedIds, IOperationService operationService)
         {
-            Name = firstGroup.Name;
-            Id = firstGroup.Id;
+            Name = productGroup.Name;
+            Id = productGroup.Id;
             // A null selectedIds list leaves every node unselected instead of throwing.
-            Selected = selectedIds?.Contains(firstGroup.Id) == true;
+            Selected = selectedIds?.Contains(productGroup.Id) == true;
             // Recursion passes the same id list and service to each child, so the whole subtree
-            // under firstGroup is built at once; ParentId is not set here and stays Guid.Empty.
-            Children = new ObservableCollection<ProductGroupCheckboxModel>(operationService.TryGetChildGroupsByProductGroup(firstGroup).ToList().Select(x => new ProductGroupCheckboxModel(x, selectedIds, operationService)));
+            // under productGroup is built at once; ParentId is not set here and stays Guid.Empty.
+            Children = new ObservableCollection<ProductGroupCheckboxModel>(operationService.TryGetChildGroupsByProductGroup(productGroup).ToList().Select(x => new ProductGroupCheckboxModel(x, selectedIds, operationService)));
         }
 
         /// <summary>

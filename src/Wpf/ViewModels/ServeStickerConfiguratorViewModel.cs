@@ -243,7 +243,7 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
             x => x.PrinterStatusState,
             x => x.ScannerStatusState,
             x => x.SendStatusState,
-            (t1, t2, t3) => CanSaveConfig(t1, t2, t3));
+            (printerState, scannerState, sendState) => CanSaveConfig(printerState, scannerState, sendState));
         
         LoadConfigCommand = ReactiveCommand.CreateFromObservable(LoadConfig)
             .DisposeWith(_disposables);
@@ -318,7 +318,7 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
         _logger.WithoutSentry().Error(ex, "Executing command is failed.");
     }
 
-    private bool CanSaveConfig(StatusPanelState t1, StatusPanelState t2, StatusPanelState t3)
+    private bool CanSaveConfig(StatusPanelState printerState, StatusPanelState scannerState, StatusPanelState sendState)
     {
         return true;
     }
@@ -335,7 +335,7 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
         {
             if (string.IsNullOrWhiteSpace(phoneNumber))
             {
-                throw new NullReferenceException($"Не указан номер телефона для теста");
+                throw new NullReferenceException("Не указан номер телефона для теста");
             }
 
             // Ответ сервиса ждём вне потока окна, чтобы статус показывал, ушло ли сообщение
@@ -370,11 +370,7 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
             document.Markup.Add(
                 new XElement("split",
                     "Plugin servesticker,\r\n" +
-                    "плагин для работы с этикетками" +
-                    
-                    ""
-
-                )
+                    "плагин для работы с этикетками")
             );
             
             _stickPrinterService.Print(null, document);
@@ -497,14 +493,13 @@ public partial class ServeStickerConfiguratorViewModel : ReactiveObject, IRoutab
     private void SetStatus(StatusTarget target, StatusPanelState state)
     {
         // Общий текст статуса
-        var messageState = state switch
+        var message = state switch
         {
             StatusPanelState.NotPerformed => "ПРОВЕРКА НЕ ВЫПОЛНЕНА",
             StatusPanelState.Success => "УСПЕШНО",
             StatusPanelState.Failed => "ОШИБКА",
             _ => ""
         };
-        var message = messageState;
 
         switch (target)
         {
