@@ -23,10 +23,10 @@ namespace Plugin.App.Services
     {
       try
       {
-        IReadOnlyList<IKitchenOrderCookingItem> order = new List<IKitchenOrderCookingItem>() { kitchenOrderPosition, };
+        IReadOnlyList<IKitchenOrderCookingItem> items = new List<IKitchenOrderCookingItem>() { kitchenOrderPosition, };
         IReadOnlyList<IKitchenOrderModifierItem> orderModifiers = new List<IKitchenOrderModifierItem>();
 
-        return _operationService.ChangeKitchenOrderItemsProcessingStatus(kitchenOrder, order, orderModifiers, status);
+        return _operationService.ChangeKitchenOrderItemsProcessingStatus(kitchenOrder, items, orderModifiers, status);
       }
       catch (Exception exception)
       {
